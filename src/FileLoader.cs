@@ -5,7 +5,7 @@ using UnityEngine.UI;
 
 public class FileLoader
 {
-    public static IEnumerator OnLoadImage(Image objImg, string imgPath, bool bSetNative)
+    public static IEnumerator OnLoadImage(Image objImg, string imgPath, bool bSetNative = true)
     {
         // The path is appended as is, so imgPath must start with a separator, e.g. "/img/a.png".
         string filePath = "file://" + Application.persistentDataPath + imgPath;
