@@ -11,7 +11,7 @@ public class FileFromS3DonwLoader : MonoBehaviour
 
     public static FileFromS3DonwLoader Instance;
 
-    readonly string HostPath = "http://cdn.gamehost.example/games/";
+    readonly string HostPath = System.Environment.GetEnvironmentVariable("GAME_CDN_URL") ?? "http://cdn.gamehost.example/games/";
     string attProperty = "Lobby";
     string defaultVersion = "1.3";
     private string m_BaseURL;

@@ -5,7 +5,7 @@ using SimpleJSON;
 
 public class RiverServer : Singleton<RiverServer>
 {
-	private readonly static string sHost = "http://gameserver.example/index.php/";
+	private readonly static string sHost = System.Environment.GetEnvironmentVariable("GAME_SERVER_URL") ?? "http://gameserver.example/index.php/";
 	private const string TAG = "RIVERSERVER::";
 	private const string Gamefolder = "bonoslots/";
 	public const string sPlatform = "Android";

@@ -228,6 +228,7 @@ class SimpleNotification:Singleton<SimpleNotification>{
 		    if(resultObject.Exception == null)
 		    {
 		        SubscribeResponse response = resultObject.Response;
+				ObscuredPrefs.SetString(SnsTopic, response.SubscriptionArn);
 
 		        RiverLogger.Log("_subscriptionArn is success..");
 		    }
@@ -237,7 +238,7 @@ class SimpleNotification:Singleton<SimpleNotification>{
 	public void UnSubscribe()
 	{
 		SnsClient.UnsubscribeAsync(new UnsubscribeRequest(){
-			SubscriptionArn = SnsTopic
+			SubscriptionArn = ObscuredPrefs.GetString(SnsTopic)
 		},
 		(AmazonServiceResult<UnsubscribeRequest, UnsubscribeResponse> resultObject) =>
 		{

@@ -107,7 +107,7 @@ public class UserData : Singleton<UserData> {
 		if(json == null)
 			return false;
 		
-		string id = string.IsNullOrEmpty(json ["id"]) ? string.Empty : json ["id"].ToString ();
+		string id = string.IsNullOrEmpty(json ["id"]) ? string.Empty : json ["id"].Value;
 		long cash = string.IsNullOrEmpty (json ["cash"]) ? 0 : long.Parse (json ["cash"]);
 		int level = string.IsNullOrEmpty (json ["level"]) ? 1 : json ["level"].AsInt;
 		long exp = string.IsNullOrEmpty (json ["exp"]) ? 0 : long.Parse (json ["exp"]);

@@ -37,36 +37,47 @@ namespace UnityEngine.Events
 
     public delegate void UnityAction<T0>(T0 arg0);
 
-    public class UnityEvent
+    public abstract class UnityEventBase
     {
-        readonly List<UnityAction> listeners = new List<UnityAction>();
+        internal readonly List<Delegate> calls = new List<Delegate>();
 
+        /// <summary>Takes the source's listeners, pointed at the copies of their targets.</summary>
+        internal void CopyFrom(UnityEventBase source, Func<object, object> remap)
+        {
+            foreach (Delegate call in source.calls)
+            {
+                object target = remap(call.Target);
+                calls.Add(target == call.Target ? call : Delegate.CreateDelegate(call.GetType(), target, call.Method));
+            }
+        }
+    }
+
+    public class UnityEvent : UnityEventBase
+    {
         public void AddListener(UnityAction call)
         {
-            listeners.Add(call);
+            calls.Add(call);
         }
 
         public void Invoke()
         {
-            foreach (UnityAction call in listeners.ToArray())
+            foreach (UnityAction call in calls.ToArray())
             {
                 Engine.Guard(() => call());
             }
         }
     }
 
-    public class UnityEvent<T0>
+    public class UnityEvent<T0> : UnityEventBase
     {
-        readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
-
         public void AddListener(UnityAction<T0> call)
         {
-            listeners.Add(call);
+            calls.Add(call);
         }
 
         public void Invoke(T0 arg0)
         {
-            foreach (UnityAction<T0> call in listeners.ToArray())
+            foreach (UnityAction<T0> call in calls.ToArray())
             {
                 Engine.Guard(() => call(arg0));
             }

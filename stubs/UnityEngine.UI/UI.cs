@@ -30,6 +30,11 @@ namespace UnityEngine.UI
         }
     }
 
+    /// <summary>Clips its children to its rect: nothing outside it is seen.</summary>
+    public class RectMask2D : MonoBehaviour
+    {
+    }
+
     public class Text : Graphic
     {
         public string text = string.Empty;
@@ -46,7 +51,6 @@ namespace UnityEngine.UI
         {
         }
 
-        [NonSerialized]
         public ButtonClickedEvent onClick = new ButtonClickedEvent();
 
         public void OnPointerClick(PointerEventData eventData)
@@ -72,7 +76,6 @@ namespace UnityEngine.UI
         {
         }
 
-        [NonSerialized]
         public ToggleEvent onValueChanged = new ToggleEvent();
         bool on;
         ToggleGroup toggleGroup;

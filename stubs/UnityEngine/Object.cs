@@ -157,6 +157,13 @@ namespace UnityEngine
             {
                 return map[obj];
             }
+            Events.UnityEventBase unityEvent = value as Events.UnityEventBase;
+            if (unityEvent != null)
+            {
+                Events.UnityEventBase copy = (Events.UnityEventBase)Activator.CreateInstance(value.GetType());
+                copy.CopyFrom(unityEvent, target => Remap(target, map));
+                return copy;
+            }
             Array array = value as Array;
             if (array != null && typeof(Object).IsAssignableFrom(array.GetType().GetElementType()))
             {
@@ -253,7 +260,6 @@ namespace UnityEngine
         public GameObject AsAsset()
         {
             isAsset = true;
-            keepOnLoad = true;
             return this;
         }
 
