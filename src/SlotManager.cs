@@ -569,6 +569,7 @@ public class SlotManager : MonoBehaviour
                 yield break;
             }
         }
+        SetSpinButton(SpinState.STOP_ENABLE);
 
         // The stop is held back so the reels spin for at least time_delay_slot_stop after the
         // result wait begins. If the fetch already took longer, the wait is zero.

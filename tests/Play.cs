@@ -35,6 +35,7 @@ public static class Play
         Facebook.Unity.FB.LogOut();
         Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
         Engine.Log = Log;
+        Server.ClearReels();
         dataFolder = dataFolder ?? Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
         Program.StartGame(dataFolder);
         Engine.Run(1f);

@@ -66,6 +66,14 @@ namespace GameServer
             }
         }
 
+        public void ClearReels()
+        {
+            lock (gate)
+            {
+                reels.Clear();
+            }
+        }
+
         public void Start(int port)
         {
             Url = "http://127.0.0.1:" + port + "/";
