@@ -36,6 +36,7 @@ public static class Play
         Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
         Engine.Log = Log;
         Server.ClearReels();
+        Server.Clock = () => DateTime.UtcNow;
         dataFolder = dataFolder ?? Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
         Program.StartGame(dataFolder);
         Engine.Run(1f);
