@@ -88,7 +88,7 @@ public class GameLoader : MonoBehaviour
                 // Check Update
                 yield return StartCoroutine(OnCheckUpdate());
 
-                if (window_disconnect.activeInHierarchy)
+                if (window_disconnect.activeInHierarchy || window_update.activeInHierarchy)
                 {
                     yield break;
                 }

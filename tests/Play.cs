@@ -30,15 +30,20 @@ public static class Play
     }
 
     /// <summary>Starts the game on a new data folder and runs it up to the Facebook choice.</summary>
-    public static string Start(string dataFolder = null)
+    public static string Start(string dataFolder = null, Action beforeFrames = null)
     {
         Facebook.Unity.FB.LogOut();
+        SoundManager.bBgSound = true;
         Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
         Engine.Log = Log;
         Server.ClearReels();
         Server.Clock = () => DateTime.UtcNow;
         dataFolder = dataFolder ?? Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
         Program.StartGame(dataFolder);
+        if (beforeFrames != null)
+        {
+            beforeFrames();
+        }
         Engine.Run(1f);
         return dataFolder;
     }

@@ -22,6 +22,8 @@ namespace UTNotifications
         Manager()
         {
             Scheduled = scheduled.AsReadOnly();
+            // The plug-in lives in the app's process: a new start of the app drops its listeners.
+            Engine.Resetting += () => OnSendRegistrationId = null;
         }
 
         public static Manager Instance { get { return instance; } }
