@@ -138,17 +138,7 @@ namespace GameServer
             }
             else if (request.HttpMethod == "POST")
             {
-                string text;
-                try
-                {
-                    text = Route(path, ReadForm(request));
-                }
-                catch (Exception e)
-                {
-                    Console.WriteLine("error: " + e.Message);
-                    text = "";
-                    status = 500;
-                }
+                string text = Route(path, ReadForm(request));
                 if (text == null)
                 {
                     status = 404;
@@ -203,6 +193,11 @@ namespace GameServer
                 if (path.EndsWith("/bonoslots/userdata/saveuserdata"))
                 {
                     SaveUserData(Field(form, "userdata"));
+                    return "";
+                }
+                if (path.EndsWith("/queuereel"))
+                {
+                    reels.Enqueue(Field(form, "reel").Split(','));
                     return "";
                 }
                 if (path.EndsWith("/bonoslots/auth/registeriap"))
@@ -325,22 +320,6 @@ namespace GameServer
         {
             Dictionary<string, string> form = new Dictionary<string, string>();
             string body = new StreamReader(request.InputStream, Encoding.UTF8).ReadToEnd();
-            string type = request.ContentType ?? "";
-            if (type.StartsWith("multipart/form-data"))
-            {
-                string boundary = "--" + type.Substring(type.IndexOf("boundary=") + 9).Trim('"');
-                foreach (string part in body.Split(boundary))
-                {
-                    int split = part.IndexOf("\r\n\r\n");
-                    Match name = Regex.Match(part, "name=\"([^\"]*)\"");
-                    if (split >= 0 && name.Success)
-                    {
-                        string value = part.Substring(split + 4);
-                        form[name.Groups[1].Value] = value.EndsWith("\r\n") ? value.Substring(0, value.Length - 2) : value;
-                    }
-                }
-                return form;
-            }
             foreach (string pair in body.Split('&', StringSplitOptions.RemoveEmptyEntries))
             {
                 string[] kv = pair.Split('=', 2);
