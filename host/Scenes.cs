@@ -55,10 +55,7 @@ public static class Scenes
     static void SetUpLobby()
     {
         Transform canvas = new GameObject("Canvas").transform;
-        new GameObject("Panel").transform.SetParent(canvas);
-        UIManager ui = Make<UIManager>(canvas, "UIManager");
-        TopBar(ui, canvas);
-        Common(ui, canvas);
+        UIManager ui = Common(canvas);
         ui.txtBonus = Make<TextMeshProUGUI>(canvas, "txtBonus");
         ui.window_gifts = Window(canvas, "window_gifts");
         ui.window_dailyspinresult = Window(canvas, "window_dailyspinresult");
@@ -151,10 +148,7 @@ public static class Scenes
     static void SetUpMachine()
     {
         Transform canvas = new GameObject("Canvas").transform;
-        new GameObject("Panel").transform.SetParent(canvas);
-        UIManager ui = Make<UIManager>(canvas, "UIManager");
-        TopBar(ui, canvas);
-        Common(ui, canvas);
+        UIManager ui = Common(canvas);
         ui.NormalSpinUI = new GameObject("NormalSpinUI");
         ui.NormalSpinUI.transform.SetParent(canvas);
         ui.txtNTotalBet = Make<TextMeshProUGUI>(ui.NormalSpinUI.transform, "txtTotalBet");
@@ -232,19 +226,17 @@ public static class Scenes
         slot.toggle_levelup = Make<Toggle>(ui.window_levelup.transform, "toggleShare");
     }
 
-    /// <summary>Cash, level and experience, on top of the lobby and the machines.</summary>
-    static void TopBar(UIManager ui, Transform canvas)
+    /// <summary>What the lobby and the machines both have: the top bar (cash, level, experience),
+    /// the windows, sounds, sharing and the "Panel" for the loading overlay.</summary>
+    static UIManager Common(Transform canvas)
     {
+        new GameObject("Panel").transform.SetParent(canvas);
+        UIManager ui = Make<UIManager>(canvas, "UIManager");
         ui.txtUserCash = Make<TextMeshProUGUI>(canvas, "txtUserCash");
         ui.txtLevel = Make<Text>(canvas, "txtLevel");
         ui.txtLevelPercent = Make<TextMeshProUGUI>(canvas, "txtLevelPercent");
         ui.sliderExpGauge = Slider(canvas, "sliderExpGauge", 1);
         ui.timeGuageUp = 0.5f;
-    }
-
-    /// <summary>The windows, sounds and sharing that the lobby and the machines both have.</summary>
-    static void Common(UIManager ui, Transform canvas)
-    {
         ui.objBGforDisable = new GameObject("objBGforDisable");
         ui.objBGforDisable.transform.SetParent(canvas);
         ui.objBGforDisable.SetActive(false);
@@ -271,6 +263,7 @@ public static class Scenes
         {
             sound.audioClips[i] = new AudioClip(clips[i], 1f);
         }
+        return ui;
     }
 
     static void Settings(UIManager ui, Transform canvas, Transform coinTarget)
