@@ -3,7 +3,6 @@
 // Every request is handled and answered on a later frame.
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.Linq;
 using Amazon.Runtime;
 using Amazon.SimpleNotificationService.Model;
@@ -31,26 +30,16 @@ namespace Amazon.SimpleNotificationService
         {
         }
 
-        // Endpoints by ARN with their attributes (Token, Enabled), as a copy taken now.
-        public static IReadOnlyDictionary<string, IReadOnlyDictionary<string, string>> Endpoints
+        // Endpoints by ARN with their attributes (Token, Enabled).
+        public static IReadOnlyDictionary<string, Dictionary<string, string>> Endpoints
         {
-            get
-            {
-                return new ReadOnlyDictionary<string, IReadOnlyDictionary<string, string>>(endpoints.ToDictionary(
-                    e => e.Key, e => (IReadOnlyDictionary<string, string>)new ReadOnlyDictionary<string, string>(new Dictionary<string, string>(e.Value))));
-            }
+            get { return endpoints; }
         }
 
-        // Subscriptions by ARN, as a copy taken now.
+        // Subscriptions by ARN.
         public static IReadOnlyDictionary<string, SnsSubscription> Subscriptions
         {
-            get { return new ReadOnlyDictionary<string, SnsSubscription>(new Dictionary<string, SnsSubscription>(subscriptions)); }
-        }
-
-        public static void Reset()
-        {
-            endpoints.Clear();
-            subscriptions.Clear();
+            get { return subscriptions; }
         }
 
         public void GetEndpointAttributesAsync(GetEndpointAttributesRequest request, AmazonServiceCallback<GetEndpointAttributesRequest, GetEndpointAttributesResponse> callback)

@@ -165,7 +165,7 @@ namespace DG.Tweening
         {
             foreach (KeyValuePair<float, Tween> child in children)
             {
-                if (time >= child.Key && (!(child.Value.target is null) ? (bool)child.Value.target : true))
+                if (time >= child.Key && (child.Value.target is null || child.Value.target))
                 {
                     child.Value.Goto(Math.Min(time - child.Key, child.Value.FullDuration));
                 }

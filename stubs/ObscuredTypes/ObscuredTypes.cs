@@ -34,16 +34,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
             return new ObscuredInt((value.hidden ^ value.key) + 1);
         }
 
-        public override bool Equals(object obj)
-        {
-            return obj is ObscuredInt other && (int)other == (int)this;
-        }
-
-        public override int GetHashCode()
-        {
-            return ((int)this).GetHashCode();
-        }
-
         public override string ToString()
         {
             return ((int)this).ToString();
@@ -76,16 +66,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
             return new ObscuredLong((value.hidden ^ value.key) + 1);
         }
 
-        public override bool Equals(object obj)
-        {
-            return obj is ObscuredLong other && (long)other == (long)this;
-        }
-
-        public override int GetHashCode()
-        {
-            return ((long)this).GetHashCode();
-        }
-
         public override string ToString()
         {
             return ((long)this).ToString();
@@ -112,16 +92,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
         public static implicit operator ObscuredFloat(float value)
         {
             return new ObscuredFloat(value);
-        }
-
-        public override bool Equals(object obj)
-        {
-            return obj is ObscuredFloat other && ((float)other).Equals((float)this);
-        }
-
-        public override int GetHashCode()
-        {
-            return ((float)this).GetHashCode();
         }
 
         public override string ToString()
