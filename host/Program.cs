@@ -1,6 +1,7 @@
 // The start: does only Unity's part for the game's scripts. It sets the data folders, loads the
 // first scene, runs frames, and reads typed commands, one a line (see README.md).
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
@@ -124,7 +125,14 @@ public static class Program
                     }
                     values[0] = value ?? values[0];
                 }
-                Engine.Guard(() => m.Invoke(c, values));
+                Engine.Guard(() =>
+                {
+                    IEnumerator routine = m.Invoke(c, values) as IEnumerator;
+                    if (routine != null && c is MonoBehaviour)
+                    {
+                        ((MonoBehaviour)c).StartCoroutine(routine);
+                    }
+                });
                 return true;
             }
         }

@@ -63,7 +63,8 @@ public static class Scenes
         ui.window_roulette = Window(canvas, "window_roulette", "Window_UTD");
         ui.window_event = Window(canvas, "window_event");
         Make<Image>(ui.window_event.transform, "img_event");
-        Make<LobbyEvent>(ui.window_event.transform, "script");
+        LobbyEvent lobbyEvent = Make<LobbyEvent>(ui.window_event.transform, "script");
+        lobbyEvent.gameObject.AddComponent<Button>().onClick.AddListener(lobbyEvent.TouchButton);
 
         LobbyManager lobby = Make<LobbyManager>(canvas, "LobbyManager");
         lobby.UIManager = ui;
@@ -289,13 +290,16 @@ public static class Scenes
         settings.window_gifts_rateus = Window(w, "window_gifts_rateus");
         settings.window_gifts_rateus.SetActive(true);
         settings.bntRateus = Make<Button>(settings.window_gifts_rateus.transform, "bntRateus");
+        settings.bntRateus.onClick.AddListener(settings.GiftsRateUsBonus);
         settings.window_gifts_videowatch = Window(w, "window_gifts_videowatch");
         settings.window_gifts_videowatch.SetActive(true);
         settings.bntVideo = Make<Button>(settings.window_gifts_videowatch.transform, "bntVideo");
+        settings.bntVideo.onClick.AddListener(settings.ShowUnityAds);
         Make<TextMeshProUGUI>(settings.bntVideo.transform, "Text");
         settings.window_gifts_facebook = Window(w, "window_gifts_facebook");
         settings.window_setting_facebook_login = Window(w, "window_setting_facebook_login");
         settings.bntFacebook = Make<Button>(settings.window_setting_facebook_login.transform, "bntFacebook");
+        settings.bntFacebook.onClick.AddListener(settings.FaceBookLogin);
         settings.window_setting_facebook_logout = Window(w, "window_setting_facebook_logout");
         settings.txtUID = Make<TextMeshProUGUI>(w, "txtUID");
         settings.txtVersion = Make<TextMeshProUGUI>(w, "txtVersion");

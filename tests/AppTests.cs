@@ -58,14 +58,14 @@ public class AppTests
         Play.Do("SettingManager ContactUs");
         Assert.Matches("OpenURL: mailto:help@support.example\\?subject=FEEDBACK%2[fF]SUGGESTION&body=Please%20Enter", Play.LogSince(mark));
 
-        Play.Do("SettingManager GiftsRateUsBonus");
+        Play.Do("bntRateus OnPointerClick");
         Assert.Equal(100150, Cash);
-        Assert.False(Play.Active("window_gifts_rateus"));
-        Play.Do("SettingManager ShowUnityAds");
+        Assert.False(Program.Execute("bntRateus OnPointerClick"));
+        Play.Do("bntVideo OnPointerClick");
         Engine.Run(0.5f);
         Assert.Equal(100300, Cash);
 
-        Play.Do("SettingManager FaceBookLogin");
+        Play.Do("bntFacebook OnPointerClick");
         Engine.Run(0.5f);
         Assert.Equal(Facebook.Unity.FB.TestUserEmail, SaveData.GetString(SaveData.keyUserEmail));
         Assert.True(Play.Active("window_setting_facebook_logout"));
@@ -144,11 +144,11 @@ public class AppTests
     {
         Play.ToLobby();
         Play.Do("bntBonus OnPointerClick");
+        Play.Do("RiverServer WaitSendIapInfo bono_0.99");
+        Play.Do("RiverServer WaitSendUserLog entry");
+        Assert.Equal("bono_0.99", Play.Server.Iaps.Last());
+        Assert.Equal("entry", Play.Server.UserLogs.Last());
         RiverServer server = RiverServer.Instance;
-        server.StartCoroutine(server.WaitSendIapInfo("coin_gold_pack"));
-        server.StartCoroutine(server.WaitSendUserLog("log entry"));
-        Assert.Equal("coin_gold_pack", Play.Server.Iaps.Last());
-        Assert.Equal("log entry", Play.Server.UserLogs.Last());
         server.GetJSONDataFromServer();
 
         server.StartCoroutine(server.WaitAuth(string.Empty, UserData.Instance.GetID()));

@@ -151,7 +151,7 @@ public class LobbyTests
         Play.Do("notice2 OnPointerClick");
         Assert.Contains("Application.OpenURL: https://ads.example/offer", Play.LogSince(mark));
 
-        Play.Do("script TouchButton");
+        Play.Do("script OnPointerClick");
         Engine.Run(0.5f);
         Assert.Contains("[Soomla] Buy coin_gold_pack", Play.LogSince(mark));
         Assert.False(Play.Active("window_loading"));
