@@ -51,7 +51,7 @@ public class FileFromS3DonwLoader : MonoBehaviour
 
         if (string.IsNullOrEmpty(localVersion) || currentV < 13)
         {
-            StartCoroutine(DefaultLobbyData());           
+            yield return StartCoroutine(DefaultLobbyData());           
         }
         else if (!version.Equals(localVersion) && currentV < serverV)
         {            

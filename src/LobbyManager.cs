@@ -307,7 +307,7 @@ public class LobbyManager : MonoBehaviour {
 		SetFreeBonusTimeText ();
 	}
 
-	private IEnumerator OnProcessDate()
+	private IEnumerator OnProcessDate(bool chargeTime = true)
 	{
 		InitFreeBonusTime ();
 		yield return StartCoroutine(Singleton<RiverServer>.Instance.WaitGetServerTime(string.Empty));
@@ -326,8 +326,8 @@ public class LobbyManager : MonoBehaviour {
 				RiverLogger.Log (TAG + "newDate.ToString() = " + newDate.ToString(dateFormat));
 				RiverLogger.Log (TAG + "timespan = " + timespan.ToString ());
 				// Elapsed time is charged only while a countdown is running; a bonus that is
-				// already ready is left alone.
-				if (!bonusButton.activeInHierarchy) {
+				// already ready is left alone. A pause charges nothing: Update has counted it.
+				if (chargeTime && !bonusButton.activeInHierarchy) {
 					// A gap of a full day, or four or more whole hours, empties the timer
 					// outright. Shorter gaps subtract the elapsed seconds: 1 h 2 min 3 s takes
 					// 3723 s off.
@@ -371,7 +371,7 @@ public class LobbyManager : MonoBehaviour {
 	private void OnApplicationPause(bool pauseStatus) 
 	{
 		// Unity calls this on both pause and resume, so the saved reference date is refreshed both
-		// times.
-		StartCoroutine (OnProcessDate ());
+		// times, and only the resume charges the time away.
+		StartCoroutine (OnProcessDate (!pauseStatus));
 	}
 }

@@ -69,7 +69,12 @@ public class ShareManager : MonoBehaviour
 
     public void InviteFriends()
     {
-        // Paused the same way as ShareFacebook and resumed only in ShareCallback.
+        // Checked and paused the same way as ShareFacebook, and resumed only in ShareCallback.
+        if (!FB.IsInitialized)
+        {
+            RiverLogger.LogWarning("YOU MUSE FACEBOOK INIT !!!");
+            return;
+        }
         Time.timeScale = 0;
         FB.Mobile.AppInvite(new Uri(AppLinks), new Uri(imgResourceRoot + "invite.jpg"), ShareCallback);
     }

@@ -257,7 +257,7 @@ class SimpleNotification:Singleton<SimpleNotification>{
 		if(!isNotification)
 			return;
 
-		Manager.Instance.ScheduleNotification(delay, strTitle, strBonusMessage, 1, null, "icon_res");
+		Manager.Instance.ScheduleNotification(delay, strTitle, strBonusMessage, id, null, "icon_res");
 	}
 	#endregion
 }

@@ -513,15 +513,15 @@ public class SlotManager : MonoBehaviour
     }
 
     /// <summary>
-    /// The cash check uses the total bet across all lines. When cash falls short, the store opens
-    /// and the machine returns to READY without charging the player.
+    /// The cash check uses the total bet across all lines, and a free spin skips it. When cash
+    /// falls short, the store opens and the machine returns to READY without charging the player.
     /// </summary>
     private void StartSpin()
     {
         slotstate = SlotState.SPINNING;
         int moneytotal = betLine * betList[betIndex];
 
-        if (Singleton<UserData>.Instance.GetCash() < moneytotal)
+        if (ScatterSpin < 0 && Singleton<UserData>.Instance.GetCash() < moneytotal)
         {
             UIManager.Instance.WindowOpenStore();
             bAutoSpin = false;
@@ -561,13 +561,13 @@ public class SlotManager : MonoBehaviour
         int tryCount = 0;
         while (SetSymbols() == false)
         {
-            tryCount++;
-            yield return StartCoroutine(Singleton<RiverServer>.Instance.WaitGetRnd(Application.loadedLevelName));
             if (tryCount > 2)
             {
                 CannotConnectNewtwork(null);
                 yield break;
             }
+            tryCount++;
+            yield return StartCoroutine(Singleton<RiverServer>.Instance.WaitGetRnd(Application.loadedLevelName));
         }
         SetSpinButton(SpinState.STOP_ENABLE);
 
@@ -606,7 +606,7 @@ public class SlotManager : MonoBehaviour
         {
             for (int col = 0; col < slotCol; col++)
             {
-                builder.Append(objSymbols[col][row].id);
+                builder.Append("\"" + objSymbols[col][row].id + "\"");
                 builder.Append(",");
             }
         }

@@ -78,7 +78,7 @@ public class UserData : Singleton<UserData> {
 				isLevelUp = true;
 			}
 		}
-		while(exp > levelUpDest);
+		while(exp >= levelUpDest);
 		return isLevelUp;
 	}
 	

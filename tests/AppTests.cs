@@ -87,6 +87,10 @@ public class AppTests
         Play.Do("ShareManager InviteFriends");
         Engine.RunFrame();
         Assert.Equal(1f, Time.timeScale);
+        Facebook.Unity.FB.IsInitialized = false;
+        Play.Do("ShareManager InviteFriends");
+        Assert.Equal(1f, Time.timeScale);
+        Facebook.Unity.FB.IsInitialized = true;
         Play.Do("ShareManager ConnectEstablish");
         Play.Do("ShareManager ConnectDeveloperSite");
 

@@ -89,6 +89,20 @@ public class LobbyTests
     }
 
     [Fact]
+    public void TimePlayedBeforeAPauseIsNotChargedAgainOnResume()
+    {
+        Play.ToLobby();
+        Play.Do("bntBonus OnPointerClick");
+        Engine.Run(100f);
+        SaveData.SetString(SaveData.keyFreeBonusPauseDate, DateTime.UtcNow.AddSeconds(-100).ToString("yyyy-MM-dd HH:mm:ss"));
+        Play.Do("pause");
+        Play.Server.Clock = () => DateTime.UtcNow.AddSeconds(115);
+        Play.Do("resume");
+        Engine.Run(1.5f);
+        Assert.StartsWith("00:06:2", Play.Text("txtBonusTime"));
+    }
+
+    [Fact]
     public void RouletteOnceEveryBonusIsClaimedCreditsTheSectorWhenTheResultCloses()
     {
         Play.Start();

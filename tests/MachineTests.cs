@@ -53,7 +53,10 @@ public class MachineTests
         Play.ToMachine();
         Assert.Equal("45", Play.Text("NormalSpinUI/txtTotalBet"));
         string[] reel = Middle("CD", "CD", "CD");
+        Play.Server.QueueReel(null);
+        Play.Server.QueueReel(null);
         Spin(reel);
+        Assert.False(Play.Active("window_disconnect"));
 
         Assert.Equal(100000 - 45 + 5 * 5, Cash);
         Assert.Equal(45, UserData.Instance.GetExp());
@@ -162,7 +165,7 @@ public class MachineTests
     }
 
     [Fact]
-    public void ThreeScattersGiveFreeSpinsThatChargeNothingAndPayTheirTotalAtTheEnd()
+    public void ThreeScattersGiveFreeSpinsThatChargeNothingEvenOnShortCashAndPayTheirTotalAtTheEnd()
     {
         Play.ToLobby();
         Play.ToMachine();
@@ -176,15 +179,16 @@ public class MachineTests
         Play.Until(() => Play.Active("window_freespinget"));
         Assert.Equal("5", Play.Text("txtGetFreeSpins"));
         Assert.Equal(100000 - 45, Cash);
+        UserData.Instance.SetUserData(UserData.Instance.GetID(), 10, 1, 45, 0);
 
         Close("window_freespinget");
         Assert.True(Play.Active("FreeSpinUI"));
         Play.Until(() => Play.Active("window_wontotal"), 60f);
         Assert.Equal("0/5", Play.Text("FreeSpinUI/txtSpins"));
         Assert.Equal("$25", Play.Text("txtWonCash"));
-        Assert.Equal(100000 - 45, Cash);
+        Assert.Equal(10, Cash);
         Close("window_wontotal");
-        Assert.Equal(100000 - 45 + 25, Cash);
+        Assert.Equal(10 + 25, Cash);
         Assert.True(Play.Active("NormalSpinUI"));
     }
 

@@ -59,7 +59,8 @@ namespace Facebook.Unity
         // Set by a test: the next login answers as cancelled (no error, still logged out). Used once.
         public static bool CancelNextLogin;
 
-        public static bool IsInitialized { get; private set; }
+        // Set by a test to make a call before Init has finished, which fails with no answer.
+        public static bool IsInitialized { get; set; }
         public static bool IsLoggedIn { get { return AccessToken.CurrentAccessToken != null; } }
 
         public static void Init(InitDelegate onInitComplete, HideUnityDelegate onHideUnity)
@@ -118,6 +119,7 @@ namespace Facebook.Unity
 
         public static void FeedShare(string toId, Uri link, string linkName, string linkCaption, string linkDescription, Uri picture, string mediaSource, FacebookDelegate<IShareResult> callback)
         {
+            Loaded("FeedShare");
             Debug.Log("[Facebook] FeedShare link=" + link + " name=" + linkName + " caption=" + linkCaption + " description=" + linkDescription + " picture=" + picture);
             Engine.Later(() => Answer(callback, new FacebookResult("{\"posted\":true}", null)));
         }
@@ -126,8 +128,17 @@ namespace Facebook.Unity
         {
             public static void AppInvite(Uri appLinkUrl, Uri previewImageUrl, FacebookDelegate<IAppInviteResult> callback)
             {
+                Loaded("Mobile.AppInvite");
                 Debug.Log("[Facebook] Mobile.AppInvite link=" + appLinkUrl + " preview=" + previewImageUrl);
                 Engine.Later(() => Answer(callback, new FacebookResult("{\"didComplete\":true}", null)));
+            }
+        }
+
+        static void Loaded(string call)
+        {
+            if (!IsInitialized)
+            {
+                throw new InvalidOperationException("[Facebook] " + call + " before Init has finished");
             }
         }
 

@@ -273,7 +273,12 @@ namespace GameServer
             string[] reel;
             if (reels.Count > 0)
             {
+                // A queued null answers nothing, as a failed fetch.
                 reel = reels.Dequeue();
+                if (reel == null)
+                {
+                    return "";
+                }
             }
             else
             {
