@@ -157,7 +157,7 @@ public class LobbyManager : MonoBehaviour {
 		// Only a mismatch is logged. The loop still runs once per notice child and indexes the
 		// array by that child's position.
 		if (notice_contents.childCount != noticeArray.Count) {
-			RiverLogger.LogError ("LobbyManager::no match localdata & notice gameobject"); 
+			RiverLogger.LogError (TAG + "no match localdata & notice gameobject"); 
 		}
 		for (int i = 0; i < notice_contents.childCount; i++)
 		{

@@ -16,8 +16,8 @@ public class LobbySlot : MonoBehaviour{
 	
 	public void StartGame()
 	{
-		RiverLogger.Log("LobbySlotstrBundleName = " + strBundleName);
-		RiverLogger.Log("LobbySlotstrSceneName = " + strSceneName);
+		RiverLogger.Log(TAG + "strBundleName = " + strBundleName);
+		RiverLogger.Log(TAG + "strSceneName = " + strSceneName);
 		MachineLoader.Instance.MachineLoad(strBundleName,strSceneName,bLocal);
 	}
 

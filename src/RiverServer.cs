@@ -42,10 +42,10 @@ public class RiverServer : Singleton<RiverServer>
 		string newUrl = sHost + "version";
 		
 		Dictionary<string, string> values = new Dictionary<string, string> ();
-		values.Add ("title", RiverServer.sGameTitle);
-		values.Add ("platform", RiverServer.sPlatform);
-		RiverLogger.Log (TAG + "title = " + "ShiningSlots");
-		RiverLogger.Log (TAG + "platform = " + "Android");
+		values.Add ("title", sGameTitle);
+		values.Add ("platform", sPlatform);
+		RiverLogger.Log (TAG + "title = " + sGameTitle);
+		RiverLogger.Log (TAG + "platform = " + sPlatform);
 		
 		yield return StartCoroutine (POST (newUrl, values));
 	}
@@ -126,8 +126,8 @@ public class RiverServer : Singleton<RiverServer>
 	private string PackingAuthData(string email, string id)
 	{
 		JSONClass dataClass = new JSONClass();
-		dataClass.Add ("title", RiverServer.sGameTitle);
-		dataClass.Add ("platform", RiverServer.sPlatform);
+		dataClass.Add ("title", sGameTitle);
+		dataClass.Add ("platform", sPlatform);
 		dataClass.Add ("email", email);
 		dataClass.Add ("id", id);
 		dataClass.Add ("udid", SystemInfo.deviceUniqueIdentifier);

@@ -389,8 +389,8 @@ public class SlotManager : MonoBehaviour
     {
         GapX = (area_slots.rect.width / slotCol);
         GapY = (area_slots.rect.height / slotRow);
-        RiverLogger.Log("SlotManagerstartGapX = " + GapX);
-        RiverLogger.Log("SlotManagerstartGapY = " + GapY);
+        RiverLogger.Log(TAG + "startGapX = " + GapX);
+        RiverLogger.Log(TAG + "startGapY = " + GapY);
     }
 
     bool isPressed = false;
@@ -402,7 +402,7 @@ public class SlotManager : MonoBehaviour
     public void PressSpin(bool bDown)
     {
         isPressed = bDown;
-        RiverLogger.Log("SlotManagerPressSpin");
+        RiverLogger.Log(TAG + "PressSpin");
         if (bDown == true)
         {
             if (spinstate != SpinState.AUTO)
@@ -612,7 +612,7 @@ public class SlotManager : MonoBehaviour
         }
         builder.Remove(builder.Length - 1, 1);
         builder.Append("]}");
-        RiverLogger.Log("SlotManagerGetReelInfoToString = " + builder.ToString());
+        RiverLogger.Log(TAG + "GetReelInfoToString = " + builder.ToString());
         return builder.ToString();
     }
 
@@ -1171,7 +1171,7 @@ public class SlotManager : MonoBehaviour
         strSlots = convertJsonToInt();
         if (strSlots == null)
         {
-            RiverLogger.Log("SlotManagerSetSymbols Error symbols is null");
+            RiverLogger.Log(TAG + "SetSymbols Error symbols is null");
             return false;
         }
         for (int col = 0; col < slotCol; col++)

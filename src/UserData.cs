@@ -49,7 +49,7 @@ public class UserData : Singleton<UserData> {
 	private void IncLevel()
 	{
 		++level;
-		RiverLogger.Log("UserData!!!!!!!!!!!!!!!!!!!!!!!!!!!!!\nlevel = " + level + "\n!!!!!!!!!!!!!!!!!!!!!!!!!!!!!");
+		RiverLogger.Log(TAG + "!!!!!!!!!!!!!!!!!!!!!!!!!!!!!\nlevel = " + level + "\n!!!!!!!!!!!!!!!!!!!!!!!!!!!!!");
 	}
 	
 	public void IncSpincCount()
@@ -116,7 +116,7 @@ public class UserData : Singleton<UserData> {
 		//set user economy data mmeber
 		Singleton<UserData>.Instance.SetUserData (id, cash, level, exp, spincount);
 		//Debug Log
-		RiverLogger.Log ("UserDataUserData = " + fromServer);
+		RiverLogger.Log (TAG + "UserData = " + fromServer);
 		//Save auth data
 		SaveData.SetString (SaveData.keyUserInfo, fromServer);
 
