@@ -45,7 +45,7 @@ public class LobbyManager : MonoBehaviour {
 		panel_loading.SetActive(true);
 		StartCoroutine(OnInit());
 		GoogleAnalyticsV4.getInstance().LogScreen (Application.loadedLevelName);
-		SoundManager.Instance.PlaySoundLoop(SoundManager.SoundIndex.sndBackGround, 0.3f);
+		SoundManager.Instance.PlaySoundLoop(SoundManager.SoundIndex.sndBackGround);
 	}
 
 	public void GetFreeBonus()
@@ -79,7 +79,7 @@ public class LobbyManager : MonoBehaviour {
 	{
 		Sequence mySequence = null;
 		GameObject obj = null;
-		SoundManager.Instance.PlaySound(SoundManager.SoundIndex.sndCoinDrop, 0.3f);
+		SoundManager.Instance.PlaySound(SoundManager.SoundIndex.sndCoinDrop);
 		// Spawns 10 coins 0.2 s apart, each jittered up to 40 local units from the origin, so the
 		// burst lasts about 2 s.
 		for (int i = 0; i < 10; i++) {
@@ -104,7 +104,7 @@ public class LobbyManager : MonoBehaviour {
 		rigiSpinner.angularVelocity = (float)UnityEngine.Random.Range (-2000, -1000);
 		rigiSpinner.AddTorque (UnityEngine.Random.Range (-2000, -1000));
 		StartCoroutine (OnStartDailySpin ());
-		SoundManager.Instance.PlaySound(SoundManager.SoundIndex.sndRoulette, 0.3f);
+		SoundManager.Instance.PlaySound(SoundManager.SoundIndex.sndRoulette);
 	}
 
 	private IEnumerator OnStartDailySpin ()
@@ -138,7 +138,7 @@ public class LobbyManager : MonoBehaviour {
 		while (UIManager.window_dailyspinresult.activeInHierarchy) {
 			yield return null;
 		}
-		SoundManager.Instance.PlaySound(SoundManager.SoundIndex.sndCoinDrop, 0.3f);
+		SoundManager.Instance.PlaySound(SoundManager.SoundIndex.sndCoinDrop);
 		UIManager.AddUserCash(Application.loadedLevelName + "/freebonusspin", getBonus, string.Empty, 3);
 		SaveData.SetInt (SaveData.keyFreeBonusIsOn, 0);
 	}
@@ -289,7 +289,7 @@ public class LobbyManager : MonoBehaviour {
 	{
 		bonusButton.gameObject.SetActive(active);
 		if (active) {
-			SoundManager.Instance.PlaySound(SoundManager.SoundIndex.sndBonus, 0.3f);
+			SoundManager.Instance.PlaySound(SoundManager.SoundIndex.sndBonus);
 		}
 	}
 

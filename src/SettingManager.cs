@@ -82,7 +82,7 @@ public class SettingManager : MonoBehaviour
         SoundManager.bBgSound = toggle.isOn;
         if (toggle.isOn == true)
         {
-            SoundManager.Instance.PlaySound(SoundManager.SoundIndex.sndBackGround, 0.3f);
+            SoundManager.Instance.PlaySound(SoundManager.SoundIndex.sndBackGround);
         }
         else
         {

@@ -123,7 +123,7 @@ public class SlotManager : MonoBehaviour
     private void Start()
     {
         InitMachine();
-        SoundManager.Instance.PlaySoundLoop(SoundManager.SoundIndex.sndBackGround, 0.3f);
+        SoundManager.Instance.PlaySoundLoop(SoundManager.SoundIndex.sndBackGround);
         GoogleAnalyticsV4.getInstance().LogScreen("game/" + Application.loadedLevelName);
     }
 
@@ -448,7 +448,7 @@ public class SlotManager : MonoBehaviour
             {
                 Screen.sleepTimeout = SleepTimeout.NeverSleep;
                 SetSpinButton(SpinState.AUTO);
-                SoundManager.Instance.PlaySound(SoundManager.SoundIndex.sndBonus, 0.3f);
+                SoundManager.Instance.PlaySound(SoundManager.SoundIndex.sndBonus);
                 StartSpin();
                 isPressed = false;
                 yield break;
@@ -532,7 +532,7 @@ public class SlotManager : MonoBehaviour
 
         SoundManager.Instance.Stop(SoundManager.SoundIndex.sndWin);
         if (!bAutoSpin)
-            SoundManager.Instance.PlaySound(SoundManager.SoundIndex.sndReelScrollStart, 0.3f);
+            SoundManager.Instance.PlaySound(SoundManager.SoundIndex.sndReelScrollStart);
         InitSlotSpinSpeed();
         InitPayLine();
         StartCoroutine(OnStartSpin(moneytotal));
@@ -639,7 +639,7 @@ public class SlotManager : MonoBehaviour
 
             while (objSymbols[col][0].state != Symbols.SymbolState.STOP)
                 yield return new WaitForEndOfFrame();
-            SoundManager.Instance.PlaySound(SoundManager.SoundIndex.sndReelScrollEnd, 0.3f);
+            SoundManager.Instance.PlaySound(SoundManager.SoundIndex.sndReelScrollEnd);
             yield return new WaitForSeconds(time_delay_reel_spin_stop);
 
             col++;
@@ -708,7 +708,7 @@ public class SlotManager : MonoBehaviour
             time_delay_reel_spin_stop = 30 * time_default_delay_reel_spin_stop;
             SetScatterShow(col + 1);
 
-            SoundManager.Instance.PlaySound(SoundManager.SoundIndex.sndFreeSpins, 0.3f);
+            SoundManager.Instance.PlaySound(SoundManager.SoundIndex.sndFreeSpins);
             return true;
         }
         else
@@ -805,7 +805,7 @@ public class SlotManager : MonoBehaviour
             if (earn != 0)
             {
                 UpdateUserCashFromWin(earn);
-                SoundManager.Instance.PlaySound(SoundManager.SoundIndex.sndWin, 0.3f);
+                SoundManager.Instance.PlaySound(SoundManager.SoundIndex.sndWin);
                 if (spinstate == SpinState.AUTO)
                 {
                     yield return new WaitForSeconds(3f);
@@ -839,8 +839,8 @@ public class SlotManager : MonoBehaviour
         {
             animator.SetTrigger("big");
             GoogleAnalyticsV4.getInstance().LogEvent("game/" + Application.loadedLevelName, "bigwin", "earn", earn);
-            SoundManager.Instance.PlaySoundLoop(SoundManager.SoundIndex.sndCoinDrop, 0.3f);
-            SoundManager.Instance.PlaySoundLoop(SoundManager.SoundIndex.sndBigWin, 0.3f);
+            SoundManager.Instance.PlaySoundLoop(SoundManager.SoundIndex.sndCoinDrop);
+            SoundManager.Instance.PlaySoundLoop(SoundManager.SoundIndex.sndBigWin);
 
             while (UIManager.window_bigwin.activeInHierarchy == true)
             {
@@ -1291,7 +1291,7 @@ public class SlotManager : MonoBehaviour
         UIManager.SetBet(betList[betIndex]);
         UIManager.SetTotalBet(betList[betIndex] * betLine);
         SaveData.SetInt(SaveData.keyBetIndex, betIndex);
-        SoundManager.Instance.PlaySound(SoundManager.SoundIndex.sndBetChange, 0.3f);
+        SoundManager.Instance.PlaySound(SoundManager.SoundIndex.sndBetChange);
     }
 
     /// <summary>

@@ -320,14 +320,14 @@ public class UIManager : MonoBehaviour
 			
 		if(obj.Equals (window_store))
 		{
-			SoundManager.Instance.PlaySound(SoundManager.SoundIndex.sndCoinDrop, 0.3f);
-			SoundManager.Instance.PlaySound(SoundManager.SoundIndex.sndCoinCounter, 0.3f);
+			SoundManager.Instance.PlaySound(SoundManager.SoundIndex.sndCoinDrop);
+			SoundManager.Instance.PlaySound(SoundManager.SoundIndex.sndCoinCounter);
 		}
 		else
 		{
 			// Windows opend by GetDailySpin button.. don't play sample
 			if(!obj.Equals(window_dailyspinresult))
-				SoundManager.Instance.PlaySound(SoundManager.SoundIndex.sndUITouch, 0.3f);
+				SoundManager.Instance.PlaySound(SoundManager.SoundIndex.sndUITouch);
 		}
 	}
 	
@@ -473,7 +473,7 @@ public class UIManager : MonoBehaviour
 			AddUserCash("iap", amountAdded,  virtualpack.Name, 5f);
 			
 			
-			SoundManager.Instance.PlaySound(SoundManager.SoundIndex.sndCoinDrop, 0.3f);
+			SoundManager.Instance.PlaySound(SoundManager.SoundIndex.sndCoinDrop);
 			
 			
 			//Set GoogleAnalytics
