@@ -101,7 +101,7 @@ public class LobbyManager : MonoBehaviour {
 	public void StartDailySpin ()
 	{
 		bntSpin.interactable = false;
-		rigiSpinner.angularVelocity = (float)UnityEngine.Random.Range (-2000, -1000);
+		rigiSpinner.angularVelocity = UnityEngine.Random.Range (-2000, -1000);
 		rigiSpinner.AddTorque (UnityEngine.Random.Range (-2000, -1000));
 		StartCoroutine (OnStartDailySpin ());
 		SoundManager.Instance.PlaySound(SoundManager.SoundIndex.sndRoulette);
@@ -163,23 +163,23 @@ public class LobbyManager : MonoBehaviour {
 		{
 			Image objImg = notice_contents.GetChild(i).FindChild("imgNotice").GetComponent<Image>();
 			LobbyEvent lobbynotice = notice_contents.GetChild(i).GetComponent<LobbyEvent>();
-			string resPath = (string)noticeArray[i]["img"];
+			string resPath = noticeArray[i]["img"];
 			RiverLogger.Log(TAG + (string)noticeArray[i]["type"]);
 			RiverLogger.Log(TAG + (string)noticeArray[i]["img"]);
-			lobbynotice.Type = (string)noticeArray[i]["type"];
-            lobbynotice.Data = (string)noticeArray[i]["url_android"];
+			lobbynotice.Type = noticeArray[i]["type"];
+            lobbynotice.Data = noticeArray[i]["url_android"];
 			yield return StartCoroutine(FileLoader.OnLoadImage(objImg, "/Lobby/" + resPath));
 		}
 
 		JSONArray featureArray = ConfigSlot["feature"].AsArray;
 		for (int i = 0; i < slotscroll_contents_page_feature.childCount; i++)
 		{
-			var obj = slotscroll_contents_page_feature.transform.GetChild(i).gameObject;
+			var obj = slotscroll_contents_page_feature.GetChild(i).gameObject;
 			LobbySlot lobbyslot = obj.GetComponent<LobbySlot>();
-			lobbyslot.SceneName = (string)featureArray[i]["sceneName"];
+			lobbyslot.SceneName = featureArray[i]["sceneName"];
 			lobbyslot.BundleName = "machine/" + lobbyslot.SceneName;
 			lobbyslot.Local = featureArray[i]["isLocal"].AsBool;
-			string type = (string)featureArray[i]["type"];
+			string type = featureArray[i]["type"];
 			bool isNew = type.Contains ("new");
 			obj.transform.FindChild ("boxnew").gameObject.SetActive (isNew);
 			Image objImg = obj.transform.FindChild ("slotIcon").GetComponent<Image>();
@@ -208,7 +208,7 @@ public class LobbyManager : MonoBehaviour {
 				// entry are destroyed.
 				int index = i * 8 + j;
 				if (normalArray[index] != null) {
-					string type = (string)normalArray[index]["type"];
+					string type = normalArray[index]["type"];
 					// Entries marked "coming" keep the prefab's default look and get no scene,
 					// level or icon.
 					if (type.Contains ("coming")) {
@@ -217,7 +217,7 @@ public class LobbyManager : MonoBehaviour {
 					bool isNew = type.Contains ("new");
 					obj.transform.GetChild(j).FindChild("boxnew").gameObject.SetActive (isNew);
 					LobbySlot lobbyslot = obj.transform.GetChild(j).GetComponent<LobbySlot>();
-					lobbyslot.SceneName = (string)normalArray[index]["sceneName"];
+					lobbyslot.SceneName = normalArray[index]["sceneName"];
 					lobbyslot.BundleName = "machine/" + lobbyslot.SceneName;
 					lobbyslot.Local = normalArray[index]["isLocal"].AsBool;
 					lobbyslot.Level = normalArray[index]["level"].AsInt;
@@ -248,8 +248,8 @@ public class LobbyManager : MonoBehaviour {
 			Image img = UIManager.window_event.transform.FindChild("img_event").GetComponent<Image>();
 			yield return StartCoroutine(FileLoader.OnLoadImage(img, "/Lobby/" + (string)eventArray["img"], false));
 			LobbyEvent script = UIManager.window_event.transform.FindChild("script").GetComponent<LobbyEvent>();
-			script.Type = (string)eventArray["type"];
-			script.Data = (string)eventArray["price"];
+			script.Type = eventArray["type"];
+			script.Data = eventArray["price"];
 			UIManager.WindowOpen(UIManager.window_event);
 		}
 		panel_loading.SetActive(false);
@@ -271,7 +271,7 @@ public class LobbyManager : MonoBehaviour {
 		int seconds = (int)bonusTime;
 		// The countdown runs only while the bonus button is hidden. Once it reaches zero, the
 		// timer refills to the maximum and the button shows.
-		if (!bonusButton.gameObject.activeInHierarchy) {
+		if (!bonusButton.activeInHierarchy) {
 			bonusTime -= Time.deltaTime;
 		}
 		// Work is done only when the whole-second value changes, so the text and save happen about
@@ -287,7 +287,7 @@ public class LobbyManager : MonoBehaviour {
 
 	private void SetFreeBonusActive(bool active)
 	{
-		bonusButton.gameObject.SetActive(active);
+		bonusButton.SetActive(active);
 		if (active) {
 			SoundManager.Instance.PlaySound(SoundManager.SoundIndex.sndBonus);
 		}

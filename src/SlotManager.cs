@@ -234,7 +234,7 @@ public class SlotManager : MonoBehaviour
         TextMeshProUGUI txtPower;
         for (int m = 0; m < objtableinfo.childCount; m++)
         {
-            titem = objtableinfo.GetChild(m).transform;
+            titem = objtableinfo.GetChild(m);
 
             if (payTable.ContainsKey(titem.name))
             {
@@ -649,7 +649,7 @@ public class SlotManager : MonoBehaviour
         Singleton<UserData>.Instance.IncSpincCount();
         
         // RESULT keeps OnShowWinObject cycling until the next spin changes the state.
-        slotstate = SlotManager.SlotState.RESULT;
+        slotstate = SlotState.RESULT;
         CaculateWin();
     }
 
@@ -1146,13 +1146,13 @@ public class SlotManager : MonoBehaviour
                         }
                         symbol.recttrans.anchoredPosition += (Vector2.up * (objSymbols[col].Length * GapY));
 
-                        symbol.obj.gameObject.SetActive(false);
+                        symbol.obj.SetActive(false);
                     }
                     else if (symbol.recttrans.anchoredPosition.y < (area_slots.rect.height + symbol.recttrans.rect.height) * 0.5f)
                     {
-                        if (symbol.obj.gameObject.activeInHierarchy == false)
+                        if (symbol.obj.activeInHierarchy == false)
                         {
-                            symbol.obj.gameObject.SetActive(true);
+                            symbol.obj.SetActive(true);
                         }
                     }
                 }

@@ -36,7 +36,7 @@ public class SoundManager : MonoBehaviour
         audioSources = new AudioSource[audioClips.Length];
         for (int i = 0; i < audioClips.Length; i++)
         {
-            audioSources[i] = gameObject.AddComponent<AudioSource>() as AudioSource;
+            audioSources[i] = gameObject.AddComponent<AudioSource>();
             audioSources[i].clip = audioClips[i];
         }
     }

@@ -13,7 +13,7 @@ using UnityEngine.UI;
 public class UIManager : MonoBehaviour
 {
 	private const String TAG = "UIManager::";
-	private UIManager.UIMode currentMode;
+	private UIMode currentMode;
 
 	public static UIManager Instance;
 
@@ -115,7 +115,7 @@ public class UIManager : MonoBehaviour
 		AddExp(0);
 	}
 	
-	public void SetUIMode(UIManager.UIMode _mode)
+	public void SetUIMode(UIMode _mode)
 	{
 		if(_mode == UIMode.NORMAL)
 		{
@@ -363,7 +363,7 @@ public class UIManager : MonoBehaviour
 		JSONNode storedata = JSONNode.Parse(SaveData.GetString(SaveData.keyLobbyData));
 		int storemagni = storedata["gameinfo"]["storemagni"].AsInt;
 
-		Transform storeItems = window_store.transform.FindChild("store_items").transform;
+		Transform storeItems = window_store.transform.FindChild("store_items");
 		Transform[] items = new Transform[storeItems.childCount];
 		for(int i = 0; i < items.Length; i++)
 		{

@@ -37,7 +37,7 @@ public class WindowControl
     /// </summary>
     private static float GetAnimationLength(GameObject obj, string trigger)
     {
-        Animator tAni = obj.gameObject.GetComponent<Animator>();
+        Animator tAni = obj.GetComponent<Animator>();
         tAni.SetTrigger(trigger);
 
         // Durations are fixed per controller name: Window_LTR opens in 0.417 s and closes in 0.5

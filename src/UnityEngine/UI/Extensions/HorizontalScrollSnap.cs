@@ -66,12 +66,12 @@ namespace UnityEngine.UI.Extensions
                 {
                     // Samples each page's content position by moving the scroll rect. With 4 pages
                     // the normalized positions are 0, 1/3, 2/3 and 1.
-                    _scroll_rect.horizontalNormalizedPosition = (float)(i) / (float)(_screens - 1);
+                    _scroll_rect.horizontalNormalizedPosition = (float)i / (_screens - 1);
                     _positions.Add(_screensContainer.localPosition);
                 }
             }
             // _startingScreen is 1-based: 1 shows the first page.
-            _scroll_rect.horizontalNormalizedPosition = (float)(_startingScreen - 1) / (float)(_screens - 1);
+            _scroll_rect.horizontalNormalizedPosition = (float)(_startingScreen - 1) / (_screens - 1);
             // Taken from the offsetMax that DistributePages just set. CurrentScreen divides by it.
             _containerSize = (int)_screensContainer.gameObject.GetComponent<RectTransform>().offsetMax.x;
             //SHOW AND SUGGEST PAGINATION
@@ -195,7 +195,7 @@ namespace UnityEngine.UI.Extensions
         /// <summary>
         /// Returns Vector3.zero when there are no positions.
         /// </summary>
-        Vector3 FindClosestFrom(Vector3 start, System.Collections.Generic.List<Vector3> positions)
+        Vector3 FindClosestFrom(Vector3 start, List<Vector3> positions)
         {
             Vector3 closest = Vector3.zero;
             float distance = Mathf.Infinity;
@@ -219,7 +219,7 @@ namespace UnityEngine.UI.Extensions
             // 3 pages, offset -1350 gives 1350 / 2700 × 3 = 1.5, which is page 1. The upper clamp
             // keeps the result below _screens.
             absPoz = Mathf.Clamp(absPoz, 1, _containerSize - 1);
-            float calcValue = ((float)absPoz / (float)_containerSize) * _screens;
+            float calcValue = absPoz / _containerSize * _screens;
             
             return (int)calcValue;
         }
@@ -232,7 +232,7 @@ namespace UnityEngine.UI.Extensions
                 for (int i = 0; i < Pagination.transform.childCount; i++)
                 {
                     // Toggle i stands for page i, so Pagination needs one toggle child per page.
-                    Pagination.transform.GetChild(i).GetComponent<Toggle>().isOn = (currentScreen == i) ? true : false;
+                    Pagination.transform.GetChild(i).GetComponent<Toggle>().isOn = currentScreen == i;
                 }
             }
 
