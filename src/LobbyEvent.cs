@@ -43,9 +43,8 @@ public class LobbyEvent : MonoBehaviour
         }
         else if ("buypack".Equals(type))
         {
-            GameObject objPack = this.gameObject;
-            objPack.name = data;
-            UIManager.Instance.BuyItem(objPack);
+            gameObject.name = data;
+            UIManager.Instance.BuyItem(gameObject);
         }
         GoogleAnalyticsV4.getInstance().LogEvent("event", type, gameObject.name, 0);
 

@@ -1167,8 +1167,7 @@ public class SlotManager : MonoBehaviour
     private bool SetSymbols()
     {
         Symbols symbol;
-        string[] strSlots = null;
-        strSlots = convertJsonToInt();
+        string[] strSlots = convertJsonToInt();
         if (strSlots == null)
         {
             RiverLogger.Log(TAG + "SetSymbols Error symbols is null");
