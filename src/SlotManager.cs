@@ -136,7 +136,7 @@ public class SlotManager : MonoBehaviour
     {
         if (Application.internetReachability == NetworkReachability.NotReachable)
         {
-            CannotConnectNewtwork(null);
+            CannotConnectNetwork(null);
             return;
         }
 
@@ -153,7 +153,7 @@ public class SlotManager : MonoBehaviour
         configure.Add("bigwintimemagni", configJSON["gameinfo"]["bigwintimemagni"].AsInt);
     }
 
-    private void CannotConnectNewtwork(string value)
+    private void CannotConnectNetwork(string value)
     {
         UIManager.WindowOpen(UIManager.window_disconnect, null);
     }
@@ -219,13 +219,13 @@ public class SlotManager : MonoBehaviour
         for (int t = 0; t < tarray.Count; t++)
         {
             JSONArray jarray = tarray[t]["pay"].AsArray;
-            int[] k = new int[jarray.Count];
+            int[] pays = new int[jarray.Count];
             for (int i = 0; i < jarray.Count; i++)
             {
-                k[i] = jarray[i].AsInt;
+                pays[i] = jarray[i].AsInt;
             }
             // Uses Add, so a duplicate id in the server data throws.
-            payTable.Add(tarray[t]["id"], k);
+            payTable.Add(tarray[t]["id"], pays);
         }
 
         // update PayTable text
@@ -324,8 +324,8 @@ public class SlotManager : MonoBehaviour
                 objSymbols[col][row].state = Symbols.SymbolState.STOP;
                 objSymbols[col][row].particle = obj.transform.FindChild("Box_particle").gameObject;
 
-                SetTriggerSymBol(objSymbols[col][row], "idle");
-                SetTriggerSymBolChild(objSymbols[col][row], "idle");
+                SetTriggerSymbol(objSymbols[col][row], "idle");
+                SetTriggerSymbolChild(objSymbols[col][row], "idle");
                 obj.SetActive(row < slotRow);
             }
         }
@@ -563,7 +563,7 @@ public class SlotManager : MonoBehaviour
         {
             if (tryCount > 2)
             {
-                CannotConnectNewtwork(null);
+                CannotConnectNetwork(null);
                 yield break;
             }
             tryCount++;
@@ -573,8 +573,8 @@ public class SlotManager : MonoBehaviour
 
         // The stop is held back so the reels spin for at least time_delay_slot_stop after the
         // result wait begins. If the fetch already took longer, the wait is zero.
-        float interValTiem = time_delay_slot_stop - (Time.realtimeSinceStartup - delayTime);
-        yield return new WaitForSeconds(interValTiem < 0 ? 0 : interValTiem);
+        float intervalTime = time_delay_slot_stop - (Time.realtimeSinceStartup - delayTime);
+        yield return new WaitForSeconds(intervalTime < 0 ? 0 : intervalTime);
 
         // A free spin costs nothing and earns no experience. It only counts down the remaining
         // free spins.
@@ -646,11 +646,11 @@ public class SlotManager : MonoBehaviour
         }
 
         InitScatterEffect();
-        Singleton<UserData>.Instance.IncSpincCount();
+        Singleton<UserData>.Instance.IncSpinCount();
         
         // RESULT keeps OnShowWinObject cycling until the next spin changes the state.
         slotstate = SlotState.RESULT;
-        CaculateWin();
+        CalculateWin();
     }
 
     private void SetTriggerAllSymbol(string trigger)
@@ -658,10 +658,10 @@ public class SlotManager : MonoBehaviour
         for (int col = 0; col < slotCol; col++)
             for (int row = 0; row < slotRow; row++)
             {
-                SetTriggerSymBol(objSymbols[col][row], trigger);
+                SetTriggerSymbol(objSymbols[col][row], trigger);
             }
     }
-    private void SetTriggerSymBolChild(Symbols symbol, string trigger)
+    private void SetTriggerSymbolChild(Symbols symbol, string trigger)
     {
         GameObject obj = symbol.child;
         Animator targetAni = obj.GetComponent<Animator>();
@@ -672,7 +672,7 @@ public class SlotManager : MonoBehaviour
         }
     }
 
-    private void SetTriggerSymBol(Symbols symbol, string trigger)
+    private void SetTriggerSymbol(Symbols symbol, string trigger)
     {
         GameObject obj = symbol.obj;
         Animator targetAni = obj.GetComponent<Animator>();
@@ -682,7 +682,7 @@ public class SlotManager : MonoBehaviour
             targetAni.SetTrigger(trigger);
         }
 
-        SetTriggerSymBolChild(symbol, trigger);
+        SetTriggerSymbolChild(symbol, trigger);
 
     }
 
@@ -698,7 +698,7 @@ public class SlotManager : MonoBehaviour
             if (objSymbols[col][row].id.Equals(SR))
             {
                 listScatter.Add(objSymbols[col][row]);
-                SetTriggerSymBolChild(objSymbols[col][row], "win");
+                SetTriggerSymbolChild(objSymbols[col][row], "win");
             }
         }
 
@@ -723,7 +723,7 @@ public class SlotManager : MonoBehaviour
     /// <summary>
     /// GetWinCoin must run first, because it fills listMatchLine for the highlight coroutine.
     /// </summary>
-    private void CaculateWin()
+    private void CalculateWin()
     {
         // check WIN
         int totalEarn = GetWinCoin(betList[betIndex]);
@@ -792,7 +792,7 @@ public class SlotManager : MonoBehaviour
         Dictionary<string, int> values = new Dictionary<string, int>();
 
         values["totalwin"] = earn;
-        int numBinWin = configure["bigwin"];
+        int numBigWin = configure["bigwin"];
         int numExtraWin = configure["extrawin"];
         int numMegaWin = configure["megabigwin"];
         int totalbet = betList[betIndex];
@@ -800,7 +800,7 @@ public class SlotManager : MonoBehaviour
         // contains no zero, so this division is safe.
         int times = earn / totalbet;
 
-        if (times < numBinWin)
+        if (times < numBigWin)
         {
             if (earn != 0)
             {
@@ -825,7 +825,7 @@ public class SlotManager : MonoBehaviour
         {
             values["showtime"] = timeMagniSize * 2;
         }
-        else if (times >= numBinWin)
+        else if (times >= numBigWin)
         {
             values["showtime"] = timeMagniSize;
         }
@@ -833,9 +833,9 @@ public class SlotManager : MonoBehaviour
         
         UIManager.WindowOpen(UIManager.window_bigwin, values);
 
-        float befortime = Time.realtimeSinceStartup;
-        float aftertime = 0f;
-        if (times >= numBinWin)
+        float beforeTime = Time.realtimeSinceStartup;
+        float afterTime = 0f;
+        if (times >= numBigWin)
         {
             animator.SetTrigger("big");
             GoogleAnalyticsV4.getInstance().LogEvent("game/" + Application.loadedLevelName, "bigwin", "earn", earn);
@@ -844,8 +844,8 @@ public class SlotManager : MonoBehaviour
 
             while (UIManager.window_bigwin.activeInHierarchy == true)
             {
-                aftertime = Time.realtimeSinceStartup - befortime;
-                if (aftertime < timeMagniSize)
+                afterTime = Time.realtimeSinceStartup - beforeTime;
+                if (afterTime < timeMagniSize)
                 {
                     yield return null;
                 }
@@ -856,7 +856,7 @@ public class SlotManager : MonoBehaviour
             }
         }
 
-        befortime = Time.realtimeSinceStartup;
+        beforeTime = Time.realtimeSinceStartup;
 
         if (times >= numExtraWin)
         {
@@ -864,8 +864,8 @@ public class SlotManager : MonoBehaviour
             GoogleAnalyticsV4.getInstance().LogEvent("game/" + Application.loadedLevelName, "extrabigwin", "earn", earn);
             while (UIManager.window_bigwin.activeInHierarchy == true)
             {
-                aftertime = Time.realtimeSinceStartup - befortime;
-                if (aftertime < timeMagniSize)
+                afterTime = Time.realtimeSinceStartup - beforeTime;
+                if (afterTime < timeMagniSize)
                 {
                     yield return null;
                 }
@@ -877,15 +877,15 @@ public class SlotManager : MonoBehaviour
         }
 
 
-        befortime = Time.realtimeSinceStartup;
+        beforeTime = Time.realtimeSinceStartup;
         if (times >= numMegaWin)
         {
             animator.SetTrigger("mega");
             GoogleAnalyticsV4.getInstance().LogEvent("game/" + Application.loadedLevelName, "megabigwin", "earn", earn);
             while (UIManager.window_bigwin.activeInHierarchy == true)
             {
-                aftertime = Time.realtimeSinceStartup - befortime;
-                if (aftertime < timeMagniSize)
+                afterTime = Time.realtimeSinceStartup - beforeTime;
+                if (afterTime < timeMagniSize)
                 {
                     yield return null;
                 }
@@ -1025,14 +1025,14 @@ public class SlotManager : MonoBehaviour
     private void SetShowMatchLine(int index)
     {
         Symbols symbol = null;
-        string triger = "win";
+        string trigger = "win";
 
         for (int j = 0; j < listMatchLine.Count; j++)
         {
             for (int i = 0; i < listMatchLine[j].Length; i++)
             {
                 symbol = listMatchLine[j][i];
-                SetTriggerSymBol(symbol, triger);
+                SetTriggerSymbol(symbol, trigger);
             }
         }
     }
@@ -1054,7 +1054,7 @@ public class SlotManager : MonoBehaviour
         {
             symbol = listScatter[i];
 
-            SetTriggerSymBol(symbol, trigger);
+            SetTriggerSymbol(symbol, trigger);
         }
     }
     private IEnumerator OnShowWinObject()
@@ -1167,7 +1167,7 @@ public class SlotManager : MonoBehaviour
     private bool SetSymbols()
     {
         Symbols symbol;
-        string[] strSlots = convertJsonToInt();
+        string[] strSlots = ConvertJsonToReel();
         if (strSlots == null)
         {
             RiverLogger.Log(TAG + "SetSymbols Error symbols is null");
@@ -1184,7 +1184,7 @@ public class SlotManager : MonoBehaviour
         return true;
     }
 
-    private string[] convertJsonToInt()
+    private string[] ConvertJsonToReel()
     {
         string strJSON = Singleton<RiverServer>.Instance.GetJSONDataFromServer();
         if (string.IsNullOrEmpty(strJSON))
@@ -1251,7 +1251,7 @@ public class SlotManager : MonoBehaviour
                 nowMatchLine.Add(symbolsLinear[line]);
             }
 
-            int earnBet = Caculatepaytable(strSym, count);
+            int earnBet = CalculatePayTable(strSym, count);
             earn += bet * earnBet;
 
             if (earnBet != 0)
@@ -1261,10 +1261,10 @@ public class SlotManager : MonoBehaviour
     }
     /// <summary>
     /// ST pays from 2 matches; every other symbol pays from 3. Scatters never pay on a line. The
-    /// pay array is indexed by count - 2, so 3 matches reads temps[1]. An all-wild line looks up WD
+    /// pay array is indexed by count - 2, so 3 matches reads pays[1]. An all-wild line looks up WD
     /// itself.
     /// </summary>
-    private int Caculatepaytable(string sym, int count)
+    private int CalculatePayTable(string sym, int count)
     {
         if (ST.Equals(sym) && count < 2)
         {
@@ -1278,9 +1278,9 @@ public class SlotManager : MonoBehaviour
         {
             return 0;
         }
-        int[] temps = payTable[sym];
+        int[] pays = payTable[sym];
 
-        return temps[count - 2];
+        return pays[count - 2];
     }
 
     public void ChangeBet()
@@ -1334,15 +1334,15 @@ public class SlotManager : MonoBehaviour
     /// </summary>
     private int GetFreeSpinCount()
     {
-        int ScatterCount = 0;
-        int nowMatch = listScatter.Count;
-        if (nowMatch >= 3)
+        int freeSpinCount = 0;
+        int scatterCount = listScatter.Count;
+        if (scatterCount >= 3)
         {
-            int[] temps = payTable[SR];
-            ScatterCount = temps[nowMatch - 2];
+            int[] pays = payTable[SR];
+            freeSpinCount = pays[scatterCount - 2];
         }
 
-        return ScatterCount;
+        return freeSpinCount;
     }
 
     /// <summary>
@@ -1351,18 +1351,18 @@ public class SlotManager : MonoBehaviour
     /// </summary>
     public void SetScatterSpin(bool bAdd)
     {
-        int ScatterCount = GetFreeSpinCount();
+        int freeSpinCount = GetFreeSpinCount();
 
 
         if (bAdd)
         {
-            ScatterSpin += ScatterCount;
-            ScatterMaxSpin += ScatterCount;
+            ScatterSpin += freeSpinCount;
+            ScatterMaxSpin += freeSpinCount;
         }
         else
         {
-            ScatterSpin = ScatterCount;
-            ScatterMaxSpin = ScatterCount;
+            ScatterSpin = freeSpinCount;
+            ScatterMaxSpin = freeSpinCount;
             ScatterTotalWin = 0;
         }
         UIManager.SetUIMode(UIManager.UIMode.FREE);

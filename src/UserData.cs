@@ -52,7 +52,7 @@ public class UserData : Singleton<UserData> {
 		RiverLogger.Log(TAG + "!!!!!!!!!!!!!!!!!!!!!!!!!!!!!\nlevel = " + level + "\n!!!!!!!!!!!!!!!!!!!!!!!!!!!!!");
 	}
 	
-	public void IncSpincCount()
+	public void IncSpinCount()
 	{
 		++spincount;
 	}
