@@ -8,11 +8,11 @@ public class AssetBundleLoader : Singleton<AssetBundleLoader>
 {
     private const string TAG = "AssetBundleLoader::";
 
-    private bool isInitailized;
+    private bool isInitialized;
 
-    public bool IsInitailized
+    public bool IsInitialized
     {
-        get { return isInitailized; }
+        get { return isInitialized; }
     }
 
     void Awake()
@@ -24,7 +24,7 @@ public class AssetBundleLoader : Singleton<AssetBundleLoader>
     {
         yield return StartCoroutine(AssetBundleManager.Initialize());
 
-        isInitailized = true;
+        isInitialized = true;
         RiverLogger.Log(TAG + "Initialized");
     }
 

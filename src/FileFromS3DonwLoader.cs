@@ -72,7 +72,7 @@ public class FileFromS3DonwLoader : MonoBehaviour
         }
     }
 
-    IEnumerator OnGetAdnroidStreamingAssetData(string filePath, string exportLocation)
+    IEnumerator OnGetAndroidStreamingAssetData(string filePath, string exportLocation)
     {
         // Android only use WWW to read file
         WWW www = new WWW(filePath);
@@ -107,7 +107,7 @@ public class FileFromS3DonwLoader : MonoBehaviour
             Directory.CreateDirectory(tmpPath);
         }
 
-        yield return StartCoroutine(OnGetAdnroidStreamingAssetData(mapPath, exportLocation));
+        yield return StartCoroutine(OnGetAndroidStreamingAssetData(mapPath, exportLocation));
 
         SetVersion(defaultVersion);
     }

@@ -79,7 +79,7 @@ public class GameLoader : MonoBehaviour
                 SetLoadingPercent(10f);
 
                 // Init AssetBundle Loader
-                while (!AssetBundleLoader.Instance.IsInitailized)
+                while (!AssetBundleLoader.Instance.IsInitialized)
                 {
                     yield return null;
                 }

@@ -75,7 +75,7 @@ public class LobbyManager : MonoBehaviour {
 		UIManager.WindowOpen(UIManager.window_roulette);
 	}
 
-	public IEnumerator OnGetCoinAnimation(Transform orgin, Transform target)
+	public IEnumerator OnGetCoinAnimation(Transform origin, Transform target)
 	{
 		Sequence mySequence = null;
 		GameObject obj = null;
@@ -87,7 +87,7 @@ public class LobbyManager : MonoBehaviour {
 			obj = Instantiate (objCoin);
 			obj.transform.SetParent (objCoinParent);
 			obj.transform.localScale = Vector3.one * 3;
-			obj.transform.position = orgin.position;
+			obj.transform.position = origin.position;
 			obj.transform.localPosition += new Vector3 (UnityEngine.Random.Range (-40, 40), UnityEngine.Random.Range (-40, 40), 0);
 			// The scale tween is inserted last so that Duration(true) covers the rotate, move and
 			// rotate steps already appended (1 + 0.3 + 0.5 = 1.8 s), which is also the Destroy

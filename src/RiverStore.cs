@@ -30,7 +30,7 @@ public class RiverStore : Singleton<RiverStore>
     }
 
     //Buy the pack on the market and wait until the market answers
-    public IEnumerator WaitForMacketPurchse(VirtualCurrencyPack virtualpack)
+    public IEnumerator WaitForMarketPurchase(VirtualCurrencyPack virtualpack)
     {
         Action<PurchasableVirtualItem, string, Dictionary<string, string>> onPurchase = (item, payload, extra) => SetState(PurchaseResult.Complete);
         Action<PurchasableVirtualItem> onCancelled = item => SetState(PurchaseResult.Cancelled);
@@ -38,7 +38,7 @@ public class RiverStore : Singleton<RiverStore>
         StoreEvents.OnMarketPurchaseCancelled += onCancelled;
 
         SetState(PurchaseResult.None);
-        RiverLogger.Log(TAG + "WaitForMacketPurchse = " + virtualpack.ItemId);
+        RiverLogger.Log(TAG + "WaitForMarketPurchase = " + virtualpack.ItemId);
         virtualpack.Buy(string.Empty);
 
         while (state == PurchaseResult.None)
@@ -48,6 +48,6 @@ public class RiverStore : Singleton<RiverStore>
 
         StoreEvents.OnMarketPurchase -= onPurchase;
         StoreEvents.OnMarketPurchaseCancelled -= onCancelled;
-        RiverLogger.Log(TAG + "WaitForMacketPurchse result = " + state);
+        RiverLogger.Log(TAG + "WaitForMarketPurchase result = " + state);
     }
 }

@@ -69,7 +69,7 @@ public class SettingManager : MonoBehaviour
         window_setting_facebook_login.SetActive(!FB.IsLoggedIn);
         window_setting_facebook_logout.SetActive(FB.IsLoggedIn);
 
-        InitWindowGits();
+        InitWindowGifts();
 
         txtUID.text = "GID : " + UserData.Instance.GetID();
         txtVersion.text = "Version : v" + Application.version;
@@ -118,7 +118,7 @@ public class SettingManager : MonoBehaviour
     /// Called at start and after each reward so the gift windows match the current state. The
     /// rate-us window stays hidden once its bonus is saved.
     /// </summary>
-    void InitWindowGits()
+    void InitWindowGifts()
     {
         if (window_gifts_rateus)
         {
@@ -163,7 +163,7 @@ public class SettingManager : MonoBehaviour
     void OnVideoFinished(bool ad_was_shown)
     {
         RiverLogger.Log("daily video watching full...");
-        InitWindowGits();
+        InitWindowGifts();
         UIManager.Instance.AddUserCash("gifts/videoads", giftCoinBase, string.Empty);
         OnCallCoinAni(bntVideo.transform);
     }
@@ -259,13 +259,13 @@ public class SettingManager : MonoBehaviour
 
     public void GiftsRateUsBonus()
     {
-        // The flag is saved before InitWindowGits runs at the end, so the rate-us window hides and
+        // The flag is saved before InitWindowGifts runs at the end, so the rate-us window hides and
         // stays hidden on later starts.
         SaveData.SetBool(SaveData.keyBonusRateUs, true);
         ShareManager.Instance.ConnectEstablish();
         UIManager.Instance.AddUserCash("gifts/rateus", giftCoinBase, string.Empty);
         OnCallCoinAni(bntRateus.transform);
-        InitWindowGits();
+        InitWindowGifts();
     }
 
     /// <summary>

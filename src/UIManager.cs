@@ -260,11 +260,11 @@ public class UIManager : MonoBehaviour
 			if(values["maxbet"] != 0)
 				txtMaxBet.text = values["maxbet"].ToString("N0");
 			
-			string temp = GetUnlockSlotName(level);
+			string unlockSlotName = GetUnlockSlotName(level);
 
-			if(!string.IsNullOrEmpty(temp))
+			if(!string.IsNullOrEmpty(unlockSlotName))
 			{
-				string url = "/Lobby/" + temp + "/small.png";
+				string url = "/Lobby/" + unlockSlotName + "/small.png";
 				StartCoroutine (FileLoader.OnLoadImage(imgUnlockSlot, url, false));
 				txtLevelupMessage.text = "UNLOCKED!";
 			}
@@ -293,17 +293,17 @@ public class UIManager : MonoBehaviour
 
 		JSONNode json = JSONNode.Parse(jsonData);
 
-		int tmpNum = 0;
-		JSONArray myObject = json["normal"].AsArray;
-		for(int i = 0; i < myObject.Count; i++)
+		int slotLevel = 0;
+		JSONArray normalArray = json["normal"].AsArray;
+		for(int i = 0; i < normalArray.Count; i++)
 		{
-			tmpNum = myObject[i]["level"].AsInt;
-			if(tmpNum > level)
+			slotLevel = normalArray[i]["level"].AsInt;
+			if(slotLevel > level)
 				break;
-			if(level == tmpNum)
+			if(level == slotLevel)
 			{
-				RiverLogger.Log(TAG + "GetUnlockSlotName = " + (string)myObject[i]["sceneName"]);
-				return myObject[i]["sceneName"];
+				RiverLogger.Log(TAG + "GetUnlockSlotName = " + (string)normalArray[i]["sceneName"]);
+				return normalArray[i]["sceneName"];
 			}
 		}
 		return string.Empty;
@@ -455,7 +455,7 @@ public class UIManager : MonoBehaviour
 	IEnumerator WaitForPurchase(VirtualCurrencyPack virtualpack)
 	{
 		window_loading.SetActive(true);
-		yield return StartCoroutine (RiverStore.Instance.WaitForMacketPurchse(virtualpack));
+		yield return StartCoroutine (RiverStore.Instance.WaitForMarketPurchase(virtualpack));
 		
 		if(RiverStore.Instance.GetState() == PurchaseResult.Complete)
 		{

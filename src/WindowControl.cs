@@ -37,13 +37,13 @@ public class WindowControl
     /// </summary>
     private static float GetAnimationLength(GameObject obj, string trigger)
     {
-        Animator tAni = obj.GetComponent<Animator>();
-        tAni.SetTrigger(trigger);
+        Animator animator = obj.GetComponent<Animator>();
+        animator.SetTrigger(trigger);
 
         // Durations are fixed per controller name: Window_LTR opens in 0.417 s and closes in 0.5
         // s, Window_UTD takes 2 s and 0.9 s, any other controller 2 s. They must change by hand
         // with the clips.
-        switch (tAni.runtimeAnimatorController.name)
+        switch (animator.runtimeAnimatorController.name)
         {
             case "Window_LTR":
                 if (strOpen.Equals(trigger))
@@ -70,8 +70,8 @@ public class WindowControl
         // "Panel". Without "Panel", GameObject.Find returns null.
         GameObject loadingObj = (GameObject)GameObject.Instantiate(Resources.Load("Prefabs/loading/Loading"));
         loadingObj.transform.SetParent(GameObject.Find("Panel").transform);
-        RectTransform p = loadingObj.transform.GetComponent<RectTransform>();
-        p.anchoredPosition = Vector3.zero;
+        RectTransform rectTransform = loadingObj.transform.GetComponent<RectTransform>();
+        rectTransform.anchoredPosition = Vector3.zero;
         return loadingObj;
     }
 }
