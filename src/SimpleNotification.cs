@@ -98,7 +98,7 @@ class SimpleNotification:Singleton<SimpleNotification>{
 	{
 		if(string.IsNullOrEmpty(token))
 		{
-			RiverLogger.Log(string.Format("Failed to get the registration id"));
+			RiverLogger.Log("Failed to get the registration id");
 			return;
 		}
 

@@ -1303,7 +1303,7 @@ public class SlotManager : MonoBehaviour
         int level = Singleton<UserData>.Instance.GetLevel();
 
         if (level >= 5)
-            count += Singleton<UserData>.Instance.GetLevel() - 4;
+            count += level - 4;
 
         if (betList.Length < count)
             count = betList.Length;
